@@ -22,7 +22,6 @@ using Plugin.Sdk.Attributes;
 using Plugin.Sdk.Extensions;
 using Plugin.Sdk.Interfaces;
 using Plugin.Sdk.Services;
-using Plugin.Sdk.Wpf;
 using Polly;
 using Resto.Front.Api;
 using Resto.Front.Api.Data.Brd;

@@ -1,0 +1,6 @@
+namespace Client.MasterDelivery.Enums;
+
+public enum CancelCode
+{
+    Unknown
+}

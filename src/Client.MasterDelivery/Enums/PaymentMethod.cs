@@ -1,0 +1,7 @@
+namespace Client.MasterDelivery.Enums;
+
+public enum PaymentMethod
+{
+    Prepaid,
+    Cash
+}

@@ -1,0 +1,13 @@
+namespace Client.MasterDelivery.Enums;
+
+public enum StatusOrder
+{
+    WaitingCookWorker,
+    CourierOnWay,
+    OrderIsReady,
+    OrderDelivered,
+    OrderCanceled,
+    CancelOrder,
+    PaymentError,
+    ProblemOrder
+}
