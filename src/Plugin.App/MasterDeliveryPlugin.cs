@@ -15,7 +15,7 @@ namespace Plugin.App;
 
 public class MasterDeliveryPlugin : IFrontPlugin
 {
-    public const string ConfigurationFile = "MasterDelivery.json";
+    private const string ConfigurationFile = "MasterDelivery.json";
 
     public MasterDeliveryPlugin()
     {
