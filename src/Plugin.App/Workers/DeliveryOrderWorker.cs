@@ -56,7 +56,7 @@ public class DeliveryOrderWorker : IWorker, IDisposable
         this._client = masterDeliveryClient;
         this._cache = cache;
 
-        BindingOperations.EnableCollectionSynchronization(_deletedOrders, new object());
+        BindingOperations.EnableCollectionSynchronization(_deletedOrders, _deletedOrdersLock);
 
         configurationService.Changed
             .Where(q => q is not null && !string.IsNullOrEmpty(q.Server))
@@ -71,7 +71,7 @@ public class DeliveryOrderWorker : IWorker, IDisposable
             .DisposeWith(_disposable);
 
         var conf = configurationService.Get();
-        _deliverySource = conf.DeliverySources;
+        _deliverySource = conf.DeliverySources ?? new();
         _paymentTypes = conf.PaymentTypes ?? new();
         _sendOrderInStatus = conf.SendOrderInStatus;
 
@@ -88,13 +88,15 @@ public class DeliveryOrderWorker : IWorker, IDisposable
         
         notificationService.DeliveryOrderChanged
             .Where(q => q.EventType.Equals(EntityEventType.Insert))
-            .Throttle(TimeSpan.FromSeconds(30), Scheduler.CurrentThread)
+            .GroupBy(q => q.Entity.Id)
+            .SelectMany(q => q.Throttle(TimeSpan.FromSeconds(30), Scheduler.Default))
             .Subscribe(CreateDeliveryOrder)
             .DisposeWith(_disposable);
         
         notificationService.DeliveryOrderChanged
             .Where(q => q.EventType.Equals(EntityEventType.Update))
-            .Throttle(TimeSpan.FromSeconds(5), Scheduler.CurrentThread)
+            .GroupBy(q => q.Entity.Id)
+            .SelectMany(q => q.Throttle(TimeSpan.FromSeconds(5), Scheduler.Default))
             .Subscribe(UpdateDeliveryOrder)
             .DisposeWith(_disposable);
         
@@ -104,9 +106,12 @@ public class DeliveryOrderWorker : IWorker, IDisposable
             {
                 _logger.Information($"Заказ №{args.Entity.Number}, был помечен как удаляемый");
                 
-                if (!_deletedOrders.Any(q => q.Equals(args.Entity.Id)))
+                lock (_deletedOrdersLock)
                 {
-                    _deletedOrders.Add(args.Entity.Id);
+                    if (!_deletedOrders.Any(q => q.Equals(args.Entity.Id)))
+                    {
+                        _deletedOrders.Add(args.Entity.Id);
+                    }
                 }
             })
             .DisposeWith(_disposable);
@@ -283,10 +288,16 @@ public class DeliveryOrderWorker : IWorker, IDisposable
     private void DeleteDeliveryOrder()
     {
         var list = new List<Guid>();
+        List<Guid> deletedOrders;
 
-        if (_deletedOrders.Any())
+        lock (_deletedOrdersLock)
         {
-            foreach (var q in _deletedOrders)
+            deletedOrders = _deletedOrders.ToList();
+        }
+
+        if (deletedOrders.Any())
+        {
+            foreach (var q in deletedOrders)
             {
                 if (DeleteDeliveryOrder(q))
                 {
@@ -295,7 +306,10 @@ public class DeliveryOrderWorker : IWorker, IDisposable
             }
         }
 
-        _deletedOrders.Remove(list);
+        lock (_deletedOrdersLock)
+        {
+            _deletedOrders.Remove(list);
+        }
     }
 
     private void CheckOrder()
@@ -333,9 +347,12 @@ public class DeliveryOrderWorker : IWorker, IDisposable
                     }
                     else
                     {
-                        if (!_deletedOrders.Any(q => q.Equals(curOrder.Id)))
+                        lock (_deletedOrdersLock)
                         {
-                            _deletedOrders.Add(curOrder.Id);
+                            if (!_deletedOrders.Any(q => q.Equals(curOrder.Id)))
+                            {
+                                _deletedOrders.Add(curOrder.Id);
+                            }
                         }
                     }
                 }
@@ -386,10 +403,13 @@ public class DeliveryOrderWorker : IWorker, IDisposable
             _logger.Information(
                 $"На терминале был создан заказ №{order.Number} от доставки {order.OriginName}");
 
-            if (_deletedOrders.Any(q => q.Equals(args.Entity.Id)) && !_deliverySource.Contains(order.OriginName,
-                    StringComparer.CurrentCultureIgnoreCase))
+            lock (_deletedOrdersLock)
             {
-                return;
+                if (_deletedOrders.Any(q => q.Equals(args.Entity.Id)) || !_deliverySource.Contains(order.OriginName,
+                        StringComparer.CurrentCultureIgnoreCase))
+                {
+                    return;
+                }
             }
 
             if (order.DeliveryStatus.Equals(Resto.Front.Api.Data.Brd.DeliveryStatus.New) &&
@@ -428,10 +448,13 @@ public class DeliveryOrderWorker : IWorker, IDisposable
                 return;
             }
 
-            if (_deletedOrders.Any(q => q.Equals(args.Entity.Id)) && !_deliverySource.Contains(order.OriginName,
-                    StringComparer.CurrentCultureIgnoreCase))
+            lock (_deletedOrdersLock)
             {
-                return;
+                if (_deletedOrders.Any(q => q.Equals(args.Entity.Id)) || !_deliverySource.Contains(order.OriginName,
+                        StringComparer.CurrentCultureIgnoreCase))
+                {
+                    return;
+                }
             }
 
             if (order.Items.Any(q => q.Status.Equals(OrderItemStatus.LockPrinted)) &&
@@ -512,7 +535,10 @@ public class DeliveryOrderWorker : IWorker, IDisposable
                     {
                         if (deliveryOrder.DeliveryStatus.Equals(Resto.Front.Api.Data.Brd.DeliveryStatus.Closed))
                         {
-                            _deletedOrders.Add(deliveryOrder.Id);
+                            lock (_deletedOrdersLock)
+                            {
+                                _deletedOrders.Add(deliveryOrder.Id);
+                            }
                         }
                         else
                         {
@@ -595,6 +621,7 @@ public class DeliveryOrderWorker : IWorker, IDisposable
     private readonly CompositeDisposable _disposable = new();
     private readonly ObservableCollection<MasterDeliveryOrder> _masterDeliveryOrders = new();
     private readonly ObservableCollection<Guid> _deletedOrders = new();
+    private readonly object _deletedOrdersLock = new();
 
     private readonly ILogger _logger;
 
