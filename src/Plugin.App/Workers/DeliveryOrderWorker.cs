@@ -36,7 +36,7 @@ using DynamicData;
 
 namespace Plugin.App.Workers;
 
-[PrecreationAttribute]
+[Precreation]
 public class DeliveryOrderWorker : IWorker, IDisposable
 {
     private const string ExternalDataKey = "MasterDelivery";
@@ -586,7 +586,6 @@ public class DeliveryOrderWorker : IWorker, IDisposable
     {
         try
         {
-            var key = ExternalDataKey;
             const int retryCount = 20;
             var order = _operationService.GetDeliveryOrderById(orderId) ??
                         throw new ArgumentNullException("order",
@@ -599,9 +598,9 @@ public class DeliveryOrderWorker : IWorker, IDisposable
                 })
                 .Execute(() =>
                 {
-                    if (_operationService.TryGetOrderExternalDataByKey(order, key) is not null)
+                    if (_operationService.TryGetOrderExternalDataByKey(order, ExternalDataKey) is not null)
                     {
-                        _operationService.DeleteOrderExternalData(key, order, _credentials);
+                        _operationService.DeleteOrderExternalData(ExternalDataKey, order, _credentials);
                     }
                 });
         }
