@@ -141,7 +141,7 @@ public class DeliveryOrderWorker : IWorker, IDisposable
 
     private void CourierReceivedOrder(MasterDeliveryOrder orderInfo, IDeliveryOrder order)
     {
-        if (order.DeliveryStatus.Equals(Resto.Front.Api.Data.Brd.DeliveryStatus.New))
+        if (order.DeliveryStatus.Equals(DeliveryStatus.New))
         {
             _operationService.PrepareDeliveryForSending(_credentials, order, false);
             Thread.Sleep(TimeSpan.FromSeconds(5));
@@ -150,7 +150,7 @@ public class DeliveryOrderWorker : IWorker, IDisposable
 
         var courier = _client.GetCourier(orderInfo.MasterDeliveryId);
 
-        if (order.DeliveryStatus.Equals(Resto.Front.Api.Data.Brd.DeliveryStatus.Ready))
+        if (order.DeliveryStatus.Equals(DeliveryStatus.Ready))
         {
             _operationService.ChangeDeliveryCourier(
                 confirmed: true,
@@ -238,7 +238,7 @@ public class DeliveryOrderWorker : IWorker, IDisposable
 
     private void OrderDelivered(MasterDeliveryOrder orderInfo, IDeliveryOrder order)
     {
-        if (order.DeliveryStatus.Equals(Resto.Front.Api.Data.Brd.DeliveryStatus.Sent))
+        if (order.DeliveryStatus.Equals(DeliveryStatus.Sent))
         {
             var session = _operationService.CreateEditSession();
             session.SetDeliveryDelivered(order);
@@ -269,7 +269,7 @@ public class DeliveryOrderWorker : IWorker, IDisposable
         }
         catch (ArgumentException)
         {
-            if (order.DeliveryStatus.Equals(Resto.Front.Api.Data.Brd.DeliveryStatus.Closed))
+            if (order.DeliveryStatus.Equals(DeliveryStatus.Closed))
             {
                 Observable.Start(() => { RemoveInformation(order.Id); });
 
@@ -323,7 +323,7 @@ public class DeliveryOrderWorker : IWorker, IDisposable
                     var curOrder = _operationService.GetDeliveryOrderById(order.IikoDeliveryOrderId) ??
                                    throw new ArgumentException(
                                        $"Не удалось найти в системе закза с id - {order.IikoDeliveryOrderId}");
-                    if (!curOrder.DeliveryStatus.Equals(Resto.Front.Api.Data.Brd.DeliveryStatus.Closed))
+                    if (!curOrder.DeliveryStatus.Equals(DeliveryStatus.Closed))
                     {
                         var mdStatus = _client.CheckOrderStatus(order.MasterDeliveryId);
 
@@ -412,7 +412,7 @@ public class DeliveryOrderWorker : IWorker, IDisposable
                 }
             }
 
-            if (order.DeliveryStatus.Equals(Resto.Front.Api.Data.Brd.DeliveryStatus.New) &&
+            if (order.DeliveryStatus.Equals(DeliveryStatus.New) &&
                 _sendOrderInStatus.Equals(SendOrderInStatus.Created))
             {
                 SendOrder(order);
@@ -443,7 +443,7 @@ public class DeliveryOrderWorker : IWorker, IDisposable
                     throw new ArgumentNullException(nameof(order),
                         $"Не удалось получить заказ доставки с ID {args.Entity.Id}");
 
-            if (order.DeliveryStatus.Equals(Resto.Front.Api.Data.Brd.DeliveryStatus.Closed))
+            if (order.DeliveryStatus.Equals(DeliveryStatus.Closed))
             {
                 return;
             }
@@ -533,7 +533,7 @@ public class DeliveryOrderWorker : IWorker, IDisposable
 
                     if (!string.IsNullOrEmpty(jsonInfo))
                     {
-                        if (deliveryOrder.DeliveryStatus.Equals(Resto.Front.Api.Data.Brd.DeliveryStatus.Closed))
+                        if (deliveryOrder.DeliveryStatus.Equals(DeliveryStatus.Closed))
                         {
                             lock (_deletedOrdersLock)
                             {
