@@ -171,28 +171,28 @@ public class DeliveryOrderWorker : IWorker, IDisposable
 
     private void PaymentError(MasterDeliveryOrder orderInfo, IDeliveryOrder order)
     {
-        var getOrder = _client.GetOrder(orderInfo.MasterDeliveryId);
+        var mdOrder = _client.GetOrder(orderInfo.MasterDeliveryId);
 
-        OrderMarkProblem(comment: getOrder.CancelReason, order: order);
+        OrderMarkProblem(comment: mdOrder.CancelReason, order: order);
         _logger?.Information("Заказ {0} был помечен проблемным из-за проблем с оплатой", order.Number);
     }
 
     private void ProblemOrder(MasterDeliveryOrder orderInfo, IDeliveryOrder order)
     {
-        var getOrder = _client.GetOrder(orderInfo.MasterDeliveryId);
-        OrderMarkProblem(comment: getOrder.CancelReason, order: order);
+        var mdOrder = _client.GetOrder(orderInfo.MasterDeliveryId);
+        OrderMarkProblem(comment: mdOrder.CancelReason, order: order);
     }
 
     private void OrderCanceled(MasterDeliveryOrder orderInfo, IDeliveryOrder order)
     {
-        ResponseOrderEntity getOrder = null;
+        ResponseOrderEntity mdOrder = null;
         try
         {
-            getOrder = _client.GetOrder(orderInfo.MasterDeliveryId);
+            mdOrder = _client.GetOrder(orderInfo.MasterDeliveryId);
 
             if (order.Payments.Any(q => q.Status == PaymentStatus.Confirmed))
             {
-                OrderMarkProblem(comment: "ЗАКАЗ ОТМЕНЕН: " + getOrder.CancelReason, order: order);
+                OrderMarkProblem(comment: "ЗАКАЗ ОТМЕНЕН: " + mdOrder.CancelReason, order: order);
             }
             else
             {
@@ -207,7 +207,7 @@ public class DeliveryOrderWorker : IWorker, IDisposable
                         .Last(rt => rt.WriteoffType.Equals(WriteoffType.Writeoff));
 
                     session.DeletePrintedOrderItems(
-                        getOrder.CancelReason,
+                        mdOrder.CancelReason,
                         WriteoffOptions.WithoutWriteoff(removalType),
                         order,
                         printedItems);
@@ -219,16 +219,16 @@ public class DeliveryOrderWorker : IWorker, IDisposable
                     credentials: _credentials,
                     order: order,
                     cause: _operationService.GetCancelCause(_cache),
-                    userComment: getOrder.CancelReason);
+                    userComment: mdOrder.CancelReason);
             }
 
-            _logger?.Information("Заказ {0} был отменен - {1}", order.Number, getOrder.CancelReason);
+            _logger?.Information("Заказ {0} был отменен - {1}", order.Number, mdOrder.CancelReason);
         }
         catch (Exception e)
         {
             _logger?.Error(e, "При отмене заказа №{0} произошел сбой: {1}", order.Number,
                 e.Message);
-            OrderMarkProblem(getOrder?.CancelReason ?? "Необходимо отменить заказ вручную", order);
+            OrderMarkProblem(mdOrder?.CancelReason ?? "Необходимо отменить заказ вручную", order);
         }
 
         Observable.Start(() => { RemoveInformation(orderInfo.IikoDeliveryOrderId); });
@@ -255,14 +255,14 @@ public class DeliveryOrderWorker : IWorker, IDisposable
 
         try
         {
-            var getOrder = _masterDeliveryOrders.FirstOrDefault(q => q.IikoDeliveryOrderId.Equals(order.Id)) ??
+            var orderInfo = _masterDeliveryOrders.FirstOrDefault(q => q.IikoDeliveryOrderId.Equals(order.Id)) ??
                            throw new ArgumentException(
                                $"Удаляемый заказ №{order.Number} не был найден в списке обрабатываемых службой заказах");
 
-            if (_client.CancelOrder(getOrder.MasterDeliveryId, CancelCode.Unknown, order.CancelComment ?? "Unknown cancel comment"))
+            if (_client.CancelOrder(orderInfo.MasterDeliveryId, CancelCode.Unknown, order.CancelComment ?? "Unknown cancel comment"))
             {
-                _masterDeliveryOrders.Remove(getOrder);
-                Observable.Start(() => { RemoveInformation(getOrder.IikoDeliveryOrderId); });
+                _masterDeliveryOrders.Remove(orderInfo);
+                Observable.Start(() => { RemoveInformation(orderInfo.IikoDeliveryOrderId); });
             }
 
             return true;
