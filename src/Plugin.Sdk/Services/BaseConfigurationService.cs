@@ -18,6 +18,7 @@ public class BaseConfigurationService<T> : IDisposable where T : class, new()
         Changed = Observable.FromEventPattern<FileSystemEventHandler, FileSystemEventArgs>(
                 h => _watcher.Changed += h,
                 h => _watcher.Changed -= h)
+            .Synchronize()
             .Throttle(TimeSpan.FromMilliseconds(500))
             .Select(_ => Get());
     }
